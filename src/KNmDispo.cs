@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Windows.Forms;
 using System.ServiceModel;
 using System.Runtime.InteropServices;
@@ -54,6 +55,7 @@ namespace KNmDispoBD
         #region mtdAS_
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
+            Stopwatch sent = Stopwatch.StartNew();
             try
             {
                 object Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -80,7 +82,9 @@ namespace KNmDispoBD
                 else
                     return Result;
             }
-            catch (TimeoutException)
+            // A timeout sooner than the channel's own is a lost connection (so Mono reports one): log in again
+            // and send again. A real timeout is not sent again, as the server may have done the call already.
+            catch (TimeoutException) when (sent.Elapsed < ((IClientChannel)com).OperationTimeout)
             {
                 InicializaServer();
 
@@ -89,6 +93,10 @@ namespace KNmDispoBD
                     return DBNull.Value;
                 else
                     return Result;
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + Message + "");
             }
             catch (Exception ex)
             {
@@ -505,6 +513,7 @@ namespace KNmDispoBD
 
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
+            Stopwatch sent = Stopwatch.StartNew();
             try
             {
                 object[] pAP = (object[])pDataIN;
@@ -536,7 +545,9 @@ namespace KNmDispoBD
 
                 return r;
             }
-            catch (TimeoutException)
+            // A timeout sooner than the channel's own is a lost connection (so Mono reports one): log in again
+            // and send again. A real timeout is not sent again, as the server may have done the call already.
+            catch (TimeoutException) when (sent.Elapsed < ((IClientChannel)com).OperationTimeout)
             {
                 InicializaServer();
                 
@@ -549,6 +560,10 @@ namespace KNmDispoBD
                 pDataOUT = pRetornoDatos;
 
                 return r;
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -2,8 +2,11 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Text.RegularExpressions;
+using System.Threading;
 using DispoServer;
 using KNmDispoBD;
 using Xunit;
@@ -49,14 +52,32 @@ public class KNmDispoTests : IDisposable
         host = DispoService.Start(port);
     }
 
-    private static string ServerLines(Action calls)
+    private static string ServerLines(Action calls, StringWriter lines = null)
     {
         TextWriter console = Console.Out;
-        StringWriter lines = new StringWriter();
+        lines = lines ?? new StringWriter();
         Console.SetOut(lines);
         try { calls(); }
         finally { Console.SetOut(console); }
         return lines.ToString();
+    }
+
+    // A slow server: it takes a second over each call, the channel waits half a second, and the late call is
+    // served before its lines are read.
+    private class SlowWriter : StringWriter
+    {
+        public override void WriteLine(string value)
+        {
+            Thread.Sleep(1000);
+            base.WriteLine(value);
+        }
+    }
+
+    private string SlowServerLines(Action calls)
+    {
+        object channel = typeof(KNmDispo).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dispo);
+        ((IContextChannel)channel).OperationTimeout = TimeSpan.FromMilliseconds(500);
+        return ServerLines(() => { calls(); Thread.Sleep(1000); }, new SlowWriter());
     }
 
     private void AddClients()
@@ -121,6 +142,9 @@ public class KNmDispoTests : IDisposable
         Login("ana");
         Assert.Equal(0, dispo.EjecutarSQL(new object[] { "SELECT 1" }, out data, out error));
         Assert.Equal(new object[] { "SELECT 1", "ana" }, data);
+        string lines = SlowServerLines(() => Assert.EndsWith(IdleMessage,
+            Assert.Throws<COMException>(() => dispo.EjecutarSQL(new object[] { "SELECT 2" }, out data, out error)).Message));
+        Assert.Single(Regex.Matches(lines, "EjecutarSQL"));
     }
 
     [Fact]
@@ -133,6 +157,7 @@ public class KNmDispoTests : IDisposable
     [Fact]
     public void AS_ApplyUpdates_RowsComeBackFromAS_GetRecords()
     {
+        Login("ana");
         AddClients();
         object parameters = new object[] { "p" };
         Assert.Equal(new object[] { new object[] { 1, "Ana" } }, appServer.AS_GetRecords("clients", 1, out count, 0, "", ref parameters, ref owner));
@@ -140,6 +165,8 @@ public class KNmDispoTests : IDisposable
         Assert.Equal("", parameters);
         Assert.Equal(2, ((object[])appServer.AS_GetRecords("clients", -1, out count, 0, "", ref parameters, ref owner)).Length);
         Assert.Equal(2, count);
+        string lines = SlowServerLines(() => Assert.EndsWith(IdleMessage, Assert.Throws<COMException>(() => AddClients()).Message));
+        Assert.Single(Regex.Matches(lines, "AS_ApplyUpdates"));
     }
 
     [Fact]
