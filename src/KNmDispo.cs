@@ -45,6 +45,9 @@ namespace KNmDispoBD
             this.g_valueA = valueA;
             this.g_valueB = valueB;
 
+            if (com != null)
+                ((IClientChannel)com).Abort();
+
             com = new KactusDiscovery.ServiceWrapper<KNmDispoBD.ServiceReference.IDispoService>(valueA, valueB).Channel;
         }
 
@@ -323,13 +326,13 @@ namespace KNmDispoBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -582,7 +585,18 @@ namespace KNmDispoBD
                 }
                 else
                 {
-                    ((IClientChannel)com).Close();
+                    try
+                    {
+                        ((IClientChannel)com).Close();
+                    }
+                    catch (CommunicationException)
+                    {
+                        ((IClientChannel)com).Abort();
+                    }
+                    catch (TimeoutException)
+                    {
+                        ((IClientChannel)com).Abort();
+                    }
                 }
             }
         }
