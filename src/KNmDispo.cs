@@ -17,8 +17,8 @@ namespace KNmDispoBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
            
 
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
@@ -32,7 +32,7 @@ namespace KNmDispoBD
        
         void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
 
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
@@ -40,15 +40,15 @@ namespace KNmDispoBD
             }
         }
     
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
+            this.g_host = host;
+            this.g_port = port;
 
             if (com != null)
                 ((IClientChannel)com).Abort();
 
-            com = new KactusDiscovery.ServiceWrapper<KNmDispoBD.ServiceReference.IDispoService>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<KNmDispoBD.ServiceReference.IDispoService>(host, port).Channel;
         }
 
         void OnChannelFaulted(object sender, EventArgs e)

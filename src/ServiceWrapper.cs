@@ -7,17 +7,17 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens the channel of contract T to the application server valueA (host) on TCP port valueB, at
-    /// net.tcp://valueA:valueB/ followed by the contract's name.
+    /// Opens the channel of contract T to the application server at net.tcp://host:port/ followed by
+    /// the contract's name.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None));
-            factory.Endpoint.Address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + factory.Endpoint.Contract.Name);
+            factory.Endpoint.Address = new EndpointAddress("net.tcp://" + host + ":" + port + "/" + factory.Endpoint.Contract.Name);
             KnownTypesBehavior.ApplyTo(factory.Endpoint);
             Channel = factory.CreateChannel();
         }
