@@ -465,9 +465,7 @@ namespace KNmDispoBD
             try
             {
                 object[] pAP = (object[])pDataIN;
-                int r = com.GenerarRMT(pAP);
-                
-                return r;
+                return com.GenerarRMT(pAP);
 
             }
             catch (FaultException ex)
